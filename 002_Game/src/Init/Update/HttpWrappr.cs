@@ -4,7 +4,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Text;
-using Hotfix;
 
 namespace Init.Update
 {

@@ -268,6 +268,7 @@ namespace Init.Update{
                 var xmlDoc = XMLLoader.Parse(cfgXml);
                 var commonNode = xmlDoc.GetNode("root>0>parent>0");
                 var floatNotice = xmlDoc.GetNode("root>0>floatNotice>0");
+                if (floatNotice != null) progressBar.UpdateFloatTip((floatNotice["_text"] as string).Split('\n'));
                 commonUrl = commonNode["_text"] as string;
                 LoadCommon(commonUrl);
                 xmlDoc = null;
