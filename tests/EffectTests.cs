@@ -144,6 +144,9 @@ public class EffectTests
     [Fact]
     public void MeshExplosionDistortionFollowsItsCurvesAndHoldsTheCameraPass()
     {
+        camera.enabled = false;
+        MeshExplosionDistortion early = Cube(new Vector3(0, 0, 10)).AddComponent<MeshExplosionDistortion>();
+        camera.enabled = true;
         GameObject go = Cube(new Vector3(0, 0, 10));
         MeshExplosionDistortion effect = go.AddComponent<MeshExplosionDistortion>();
         effect.Distortion = true;
@@ -160,6 +163,9 @@ public class EffectTests
         Assert.Equal(5000f, go.renderer.material.GetFloat("_strength"));
 
         other.enabled = false;
+        Assert.True(pass.enabled);
+        // Enabled before there was a main camera to hold the pass for.
+        early.enabled = false;
         Assert.True(pass.enabled);
         effect.enabled = false;
         Assert.False(pass.enabled);
@@ -270,6 +276,8 @@ public class EffectTests
         Assert.Equal(0f, lit[54]);
         Frames(1, 0.1f);
         Assert.Equal(lit, LightmapSettings.lightProbes.coefficients);
+        LightProbesManager.ResetLightProbe();
+        Assert.Equal(new float[27 * 4], LightmapSettings.lightProbes.coefficients);
     }
 
     [Fact]

@@ -8,8 +8,6 @@ namespace Game.Shading.Runtime
     /// </summary>
     public class DistortionRenderPass : MonoBehaviour
     {
-        int users = 0;
-
         public static void EnableDistortionRenderPassFor(Camera camera)
         {
             if (camera == null)
@@ -21,12 +19,12 @@ namespace Game.Shading.Runtime
             {
                 pass = camera.gameObject.AddComponent<DistortionRenderPass>();
             }
-            pass.users++;
             pass.enabled = true;
         }
 
         /// <summary>
-        /// The pass is disabled when the last effect that needed it lets go.
+        /// The pass stays on while some enabled effect needs it, also one enabled before the
+        /// camera existed, and goes off when the last one lets go.
         /// </summary>
         public static void DisableDistortionRenderPassFor(Camera camera)
         {
@@ -35,12 +33,11 @@ namespace Game.Shading.Runtime
                 return;
             }
             DistortionRenderPass pass = camera.GetComponent<DistortionRenderPass>();
-            if (pass == null || pass.users == 0)
+            if (pass == null)
             {
                 return;
             }
-            pass.users--;
-            pass.enabled = pass.users > 0;
+            pass.enabled = System.Array.Exists(FindObjectsOfType<MeshExplosionDistortion>(), effect => effect.enabled);
         }
     }
 }

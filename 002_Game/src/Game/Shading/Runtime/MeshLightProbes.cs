@@ -176,7 +176,7 @@ namespace Game.Shading.Runtime
         {
             if (LightmapSettings.lightProbes && coefficientsOrg != null)
             {
-                System.Array.Copy(coefficientsOrg, LightmapSettings.lightProbes.coefficients, coefficientsOrg.Length);
+                LightmapSettings.lightProbes.coefficients = coefficientsOrg;
             }
         }
         /// <summary>
