@@ -21,13 +21,18 @@ static class BootScene
 
     static UpdateServer StartServer()
     {
+        UpdateServer server = new UpdateServer(FreePort());
+        server.Start();
+        return server;
+    }
+
+    public static int FreePort()
+    {
         TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        UpdateServer server = new UpdateServer(port);
-        server.Start();
-        return server;
+        return port;
     }
 
     public static string Config(string file) { return Application.persistentDataPath + "/RuntimeResource/Config/" + file; }

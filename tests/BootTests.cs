@@ -1,7 +1,10 @@
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
+using Init.Update;
 using UnityEngine;
 using Xunit;
 
@@ -46,6 +49,18 @@ public class BootTests
         Assert.NotNull(BootScene.Start());
         Assert.DoesNotContain("GameLoader.dll", server.requests);
         Assert.False(File.Exists(BootScene.PersistentGameLoader));
+    }
+
+    [Fact]
+    public void LocalVersionWithoutGameLoaderVersionDownloadsItAndRecordsIt()
+    {
+        BootScene.New();
+        BootScene.Write(BootScene.Config("VersionInfo.xml"), BootScene.Resource("VersionInfo.xml").Replace("<GameLoaderVersion>1.0.0</GameLoaderVersion>", ""));
+        Assert.NotNull(BootScene.Start());
+
+        Assert.Contains("GameLoader.dll", server.requests);
+        XMLNode version = XMLLoader.Parse(File.ReadAllText(BootScene.Config("VersionInfo.xml")));
+        Assert.Equal("1.0.1", version.GetNode("config>0>GameLoaderVersion>0")["_text"]);
     }
 
     [Fact]
@@ -162,5 +177,38 @@ public class BootTests
         GameLoader.DriverLogger.Error("boom", true);
         EngineHost.Frame(0.1f);
         Assert.Empty(server.bugReports);
+    }
+
+    [Fact]
+    public void FilesAreWrittenWholeAndDownloadsAreReadWholeOrReportedFailed()
+    {
+        BootScene.New();
+        string path = BootScene.Config("file.txt");
+        FileUtils.WriterFile(path, "longer text");
+        FileUtils.WriterFile(path, "text");
+        Assert.Equal("text" + System.Environment.NewLine, File.ReadAllText(path));
+        FileUtils.WriterFile(path, new byte[] { 1, 2, 3 });
+        FileUtils.WriterFile(path, new byte[] { 4 });
+        Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(path));
+
+        string url = "http://localhost:" + BootScene.FreePort() + "/";
+        HttpListener chunked = new HttpListener();
+        chunked.Prefixes.Add(url);
+        chunked.Start();
+        Task.Run(() =>
+        {
+            HttpListenerResponse response = chunked.GetContext().Response;
+            response.SendChunked = true;
+            response.OutputStream.Write(new byte[] { 1, 2, 3 });
+            response.Close();
+        });
+        Assert.Equal(new byte[] { 1, 2, 3 }, FileUtils.LoadByteFromHttp(url));
+        chunked.Stop();
+
+        BootScene.Start();
+        byte[] data = new byte[0];
+        HttpWrappr.instance.LoadWwwData(server.Url("missing.bytes"), (file, bytes, srcBytes) => data = bytes, false);
+        EngineHost.Frame(0.1f);
+        Assert.Null(data);
     }
 }

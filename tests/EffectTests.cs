@@ -194,7 +194,10 @@ public class EffectTests
         dynamic.Dynamic = true;
         Frames(2, 0.1f);
         Assert.Equal(new Vector3(0, 0, 8), still.transform.position);
-        Assert.Equal(new Vector3(0, 0, 6), moving.transform.position);
+        Assert.Equal(new Vector3(0, 0, 8), moving.transform.position);
+        moving.transform.position += new Vector3(1, 0, 0);
+        Frames(1, 0.1f);
+        Assert.Equal(new Vector3(1, 0, 8), moving.transform.position);
     }
 
     [Fact]
@@ -236,6 +239,11 @@ public class EffectTests
         wall.enabled = false;
         Frames(3, 0.25f);
         Assert.Equal(1f, streak.transform.localScale.x);
+        // Behind the camera, off the line between it and the streak.
+        occluder.transform.position = new Vector3(0, 0, -5);
+        wall.enabled = true;
+        Frames(3, 0.25f);
+        Assert.Equal(1f, streak.transform.localScale.x);
     }
 
     [Fact]
@@ -254,6 +262,9 @@ public class EffectTests
         lightning.enabled = false;
         Assert.Equal(0f, Shader.GetGlobalVector("g_lightningColor").x);
         Assert.False(mesh.renderer.sharedMaterial.IsKeywordEnabled("LIGHTNING_ON"));
+        lightning.enabled = true;
+        Frames(1, 0.1f);
+        Assert.True(mesh.renderer.sharedMaterial.IsKeywordEnabled("LIGHTNING_ON"));
     }
 
     [Fact]

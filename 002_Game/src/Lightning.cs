@@ -41,6 +41,7 @@ public class Lightning : MonoBehaviour
     {
         Shader.SetGlobalVector("g_lightningColor", new Vector4(0, 0, 0, 0));
         Shader.SetGlobalVector("g_lightningDir", Vector3.zero);
+        enableLightningForAll = false;
 
         // FindObjectsOfType scans the whole scene and returns only active objects.
         MeshRenderer[] allItems = FindObjectsOfType<MeshRenderer>();
@@ -64,7 +65,7 @@ public class Lightning : MonoBehaviour
 	// Update is called once per frame
 	void Update () 
     {
-        // Runs once; renderers created later never get LIGHTNING_ON.
+        // Runs once after each enable; renderers created later never get LIGHTNING_ON.
         this.EnableLightningForAll();
 
         //闪电

@@ -18,6 +18,11 @@ public class ParticleZOffset : MonoBehaviour {
     /// </summary>
     Vector3 org_pos = new Vector3(-100000,-100000,-100000);
 
+    /// <summary>
+    /// The world shift that dynamic mode last applied, taken off again before the next one.
+    /// </summary>
+    Vector3 dynamic_shift = Vector3.zero;
+
 
     void OnEnable()
     {
@@ -91,11 +96,13 @@ public class ParticleZOffset : MonoBehaviour {
             }
             else
             {
-                // Dynamic mode offsets the current position each frame, so the shift accumulates
-                // over frames.
-                Vector3 pt = CameraMain.worldToCameraMatrix.MultiplyPoint(tm.position);
+                // Dynamic mode offsets the current position without last frame's shift, so the
+                // object follows its own motion and the shift does not accumulate.
+                Vector3 dynamic_pos = tm.position - dynamic_shift;
+                Vector3 pt = CameraMain.worldToCameraMatrix.MultiplyPoint(dynamic_pos);
                 pt.z += ZOffset;
                 tm.position = CameraMain.cameraToWorldMatrix.MultiplyPoint(pt);
+                dynamic_shift = tm.position - dynamic_pos;
             }
         }
 	}

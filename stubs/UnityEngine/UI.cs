@@ -7,6 +7,7 @@ namespace UnityEngine.UI
     public class Text : Behaviour
     {
         public string text = string.Empty;
+        public int fontSize;
     }
 
     public class Image : Behaviour

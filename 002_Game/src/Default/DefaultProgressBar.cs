@@ -134,6 +134,7 @@ namespace Default {
             }
 
             Dispose();
+            GameObject.Destroy(prefab);
             prefab = skin;
 
             //重设皮肤
@@ -256,6 +257,7 @@ namespace Default {
             if (lab == null) {
                 return;
             }
+            lab.fontSize = fontSize;
             Outline temp = lab.gameObject.GetComponent<Outline>();
             if (temp == null) {
                 temp = lab.gameObject.AddComponent<Outline>();

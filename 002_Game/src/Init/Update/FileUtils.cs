@@ -29,7 +29,7 @@ namespace Init.Update
                 Directory.CreateDirectory(directPath);
             }
 
-            using (var file = File.OpenWrite(filePath))
+            using (var file = File.Create(filePath))
             using (var stream = new StreamWriter(file))
             {
                 // WriteLine adds a line terminator after the content.
@@ -53,7 +53,7 @@ namespace Init.Update
                 Directory.CreateDirectory(directPath);
             }
 
-            using (var file = File.OpenWrite(filePath))
+            using (var file = File.Create(filePath))
             {
                 file.Write(data, 0, data.Length);
                 file.Flush();
@@ -91,8 +91,11 @@ namespace Init.Update
             byte[] data = null;
             using (var binReader = new BinaryReader(sr, System.Text.UTF8Encoding.UTF8))
             {
-                // The body is read in one call, sized by the response's Content-Length.
-                data = binReader.ReadBytes((int)(response.ContentLength));
+                // The body is read to its end, so a response without Content-Length (chunked) is
+                // read whole too.
+                var mStream = new MemoryStream();
+                binReader.BaseStream.CopyTo(mStream);
+                data = mStream.ToArray();
                 binReader.Close();
             }
             sr.Dispose();

@@ -71,18 +71,20 @@ namespace Init.Update
             try
             {
                 var request = (HttpWebRequest)HttpWebRequest.Create(url);
-                var response = (HttpWebResponse)(request.GetResponse());
-                var sr = response.GetResponseStream();
-                MemoryStream mStream = new MemoryStream();
-                int i;
-                // The body is copied in 4096-byte chunks until Read returns 0, so a Content-Length
-                // header is not needed.
-                byte[] buffer = new byte[4096];
-                while ((i = sr.Read(buffer, 0, buffer.Length)) != 0)
+                using (var response = (HttpWebResponse)(request.GetResponse()))
+                using (var sr = response.GetResponseStream())
                 {
-                    mStream.Write(buffer, 0, i);
+                    MemoryStream mStream = new MemoryStream();
+                    int i;
+                    // The body is copied in 4096-byte chunks until Read returns 0, so a
+                    // Content-Length header is not needed.
+                    byte[] buffer = new byte[4096];
+                    while ((i = sr.Read(buffer, 0, buffer.Length)) != 0)
+                    {
+                        mStream.Write(buffer, 0, i);
+                    }
+                    return mStream.ToArray();
                 }
-                return mStream.ToArray();
             }
             catch (Exception e)
             {
@@ -143,6 +145,10 @@ namespace Init.Update
             yield return www;
             try
             {
+                if (!string.IsNullOrEmpty(www.error))
+                {
+                    throw new Exception(www.error);
+                }
                 // When isBytes is false, the data may be an asset bundle. Its main TextAsset
                 // supplies the second callback argument, and the raw download supplies the third.
                 if (!isBytes)
@@ -180,8 +186,9 @@ namespace Init.Update
             }
             catch (Exception e)
             {
-                // Any exception here, including a main asset that is not a TextAsset, is logged
-                // and reported with null arrays. A set callback therefore runs once either way.
+                // Any exception here, including a failed download and a main asset that is not a
+                // TextAsset, is logged and reported with null arrays. A set callback therefore
+                // runs once either way.
                 GameLoader.DriverLogger.Error(string.Format("文件:{0} LoadBytes [Fail],reason:{1}", filePath, e.Message), true);
                 if (callback != null)
                 {
@@ -202,6 +209,10 @@ namespace Init.Update
             yield return www;
             try
             {
+                if (!string.IsNullOrEmpty(www.error))
+                {
+                    throw new Exception(www.error);
+                }
                 // A bundle yields its main TextAsset's text. Anything else yields the downloaded
                 // text as is.
                 if (www.assetBundle)
@@ -255,6 +266,7 @@ namespace Init.Update
                         // gives the callback null.
                         callback(filePath, abCreateRequest.assetBundle.mainAsset as Texture2D);
                     }
+                    abCreateRequest.assetBundle.Unload(false);
                 }
                 else
                 {

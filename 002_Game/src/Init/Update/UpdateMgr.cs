@@ -303,12 +303,12 @@ namespace Init.Update{
                     int index = strs[i].IndexOf(":");
                     Driver.langList[i] = strs[i].Substring(index + 1, strs[i].Length - index - 1).Replace("\\n", "\n");
                 }
+                if (System.IO.File.Exists(Driver.langUrl))
+                {
+                    System.IO.File.Delete(Driver.langUrl);
+                }
+                FileUtils.WriterFile(Driver.langUrl, content);
             }
-            if (System.IO.File.Exists(Driver.langUrl))
-            {
-                System.IO.File.Delete(Driver.langUrl);
-            }
-            FileUtils.WriterFile(Driver.langUrl, content);
 
             LoadProgram();
         }
@@ -509,14 +509,14 @@ namespace Init.Update{
             XMLNode resVersionNode = versionDoc.GetNode("config>0>ResourceVersion>0");
             localGameLoaderVersionNode = versionDoc.GetNode("config>0>GameLoaderVersion>0");
             XMLNode progressBarBgVersionNode = versionDoc.GetNode("config>0>ProgressBarBgVersion>0");
-            string localGameLoaderVersion = localGameLoaderVersionNode["_text"] as string; ;
+            string localGameLoaderVersion = localGameLoaderVersionNode == null ? "0.0" : localGameLoaderVersionNode["_text"] as string; ;
             GameLoader.DriverLogger.Info(string.Format("[UpdateMgr] Local ProgramVersion:{0}", programVersionNode["_text"]));
             GameLoader.DriverLogger.Info(string.Format("[UpdateMgr] Local ResourceVersion:{0}", resVersionNode["_text"]));
             GameLoader.DriverLogger.Info(string.Format("[UpdateMgr] Local GameLoaderVersion:{0}", localGameLoaderVersion));
             GameLoader.DriverLogger.Info(string.Format("[UpdateMgr] Local ProgressBarBgVersion:{0}", progressBarBgVersionNode["_text"]));
 
-            int serverGameLoader = int.Parse((serverGameLoaderVersion).Replace(".", ""));
-            int localGameLoader = int.Parse((localGameLoaderVersion).Replace(".", ""));
+            Version serverGameLoader = new Version(serverGameLoaderVersion);
+            Version localGameLoader = new Version(localGameLoaderVersion);
 
             progressBar.UpdateProgress(0.07f);
 
@@ -579,7 +579,8 @@ namespace Init.Update{
                 {
                     localGameLoaderVersionNode = new XMLNode();
                     localGameLoaderVersionNode["_name"] = "GameLoaderVersion";
-                    XMLNodeList nodeList = versionDoc.GetNodeList("config");
+                    XMLNodeList nodeList = new XMLNodeList();
+                    versionDoc.GetNode("config>0")["GameLoaderVersion"] = nodeList;
                     nodeList.Push(localGameLoaderVersionNode);
                 }
                 //刷新本地GameLoaderVersion至VersionInfo.xml

@@ -91,7 +91,7 @@ namespace Game.Shading.Runtime
 			Vector3 extents = bounds.extents;
 
 			//找到最长的边;
-			int largestEdge = (extents.x > extents.y ? (extents.x > extents.z ? 0 : (extents.y > extents.z ? 1 : 2)): 1);
+			int largestEdge = (extents.x > extents.y ? (extents.x > extents.z ? 0 : (extents.y > extents.z ? 1 : 2)): (extents.y > extents.z ? 1 : 2));
 			Vector3 primitive = (largestEdge == 0 ? Vector3.right : (largestEdge == 1 ? Vector3.up : Vector3.forward));
 			Vector3 second_axis = (largestEdge == 0 ? Vector3.up : (largestEdge == 1 ? Vector3.forward : Vector3.right));
 			Vector3 third_axis = (largestEdge == 0 ? Vector3.forward : (largestEdge == 1 ? Vector3.right : Vector3.up));

@@ -20,6 +20,10 @@ namespace Game.Shading.Runtime
 
 		void OnDestroy()
 		{
+			if (proxyGO != null)
+			{
+				Destroy(proxyGO.GetComponent<MeshFilter>().sharedMesh);
+			}
 			proxyGO = null;
 		}
 		

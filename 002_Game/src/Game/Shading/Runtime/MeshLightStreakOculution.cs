@@ -68,6 +68,10 @@ namespace Game.Shading.Runtime
                 enabled = false;
                 return;
             }
+            if (Camera.main == null)
+            {
+                return;
+            }
             bool blocked = false;
             Vector3 posInScreen = Camera.main.WorldToScreenPoint(gameObject.transform.position);
             // A position outside the pixel rect counts as blocked so streaks at the screen edge
@@ -76,11 +80,11 @@ namespace Game.Shading.Runtime
                 posInScreen.y < 0 || posInScreen.y > Camera.main.pixelHeight);
             if(!blocked)
             {
-                // The ray runs from the streak toward the camera, up to 500 units, and only hits
-                // the occluder layer.
+                // The ray runs from the streak toward the camera, up to the camera or 500 units,
+                // whichever is nearer, and only hits the occluder layer.
                 blocked = Physics.Raycast(gameObject.transform.position,
                                                         Camera.main.transform.position - gameObject.transform.position,
-                                                        500,
+                                                        Mathf.Min(500, (Camera.main.transform.position - gameObject.transform.position).magnitude),
                                                         LightStreakSettings.lightStreakOccluderMask);
             }
             // A fade starts only on a change of state, from the current scale, so a reversed fade
