@@ -110,15 +110,13 @@ namespace Init.Update
         /// <param name="callback"></param>
         private void DownloadGzipString(string url, Action<string,string> callback)
         {
+            string buffer;
             try
             {
                 // A null from DownloadGzipData makes GetString throw. A failed download therefore
-                // reaches the catch below, and the callback gets null.
-                string buffer = Encoding.UTF8.GetString(DownloadGzipData(url));
-                if (callback != null)
-                {
-                    callback(url,buffer);
-                }
+                // reaches the catch below, and the callback gets null. The callback runs outside
+                // the try, so an exception it throws is not taken for a failed download.
+                buffer = Encoding.UTF8.GetString(DownloadGzipData(url));
             }
             catch (Exception e)
             {
@@ -127,6 +125,11 @@ namespace Init.Update
                 {
                     callback(url, null);
                 }
+                return;
+            }
+            if (callback != null)
+            {
+                callback(url,buffer);
             }
         }
 
