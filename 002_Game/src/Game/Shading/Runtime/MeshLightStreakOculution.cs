@@ -82,9 +82,10 @@ namespace Game.Shading.Runtime
             {
                 // The ray runs from the streak toward the camera, up to the camera or 500 units,
                 // whichever is nearer, and only hits the occluder layer.
+                Vector3 toCamera = Camera.main.transform.position - gameObject.transform.position;
                 blocked = Physics.Raycast(gameObject.transform.position,
-                                                        Camera.main.transform.position - gameObject.transform.position,
-                                                        Mathf.Min(500, (Camera.main.transform.position - gameObject.transform.position).magnitude),
+                                                        toCamera,
+                                                        Mathf.Min(500, toCamera.magnitude),
                                                         LightStreakSettings.lightStreakOccluderMask);
             }
             // A fade starts only on a change of state, from the current scale, so a reversed fade
