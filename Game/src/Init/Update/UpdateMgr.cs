@@ -21,7 +21,7 @@ namespace Init.Update{
 
         private string versionInfoOutputPath;
 
-        private string pathPrefex = Application.persistentDataPath + "/RuntimeResource/Config/{0}";
+        private string pathPrefix = Application.persistentDataPath + "/RuntimeResource/Config/{0}";
  
 
         private Default.DefaultConfirmBox confirmBox;
@@ -243,7 +243,7 @@ namespace Init.Update{
 
         private void LoadCfg(string url)
         {
-            string cfgOutputPath = string.Format(pathPrefex, "cfg.xml");
+            string cfgOutputPath = string.Format(pathPrefix, "cfg.xml");
             if (System.IO.File.Exists(cfgOutputPath))
             {
                 GameLoader.DriverLogger.Info(string.Format("本地载入文件:{0} [Start]", cfgOutputPath));
@@ -328,7 +328,7 @@ namespace Init.Update{
         private void LoadCommon(string url)
         {
 			string resName = "common.xml";
-        	string commonOutputPath = string.Format(pathPrefex, resName);
+        	string commonOutputPath = string.Format(pathPrefix, resName);
             if (System.IO.File.Exists(commonOutputPath))
             {
                 GameLoader.DriverLogger.Info(string.Format("本地载入文件:{0}[Start]", commonOutputPath));
@@ -389,19 +389,19 @@ namespace Init.Update{
                 GameLoader.DriverLogger.Info(string.Format("本地版本:V{0} 对应的commmon文件下载地址:{1}", currentNode["_text"], node["_text"]));
                 beginTime = Environment.TickCount;
                 commonUrl = node["_text"] as string;
-                HttpWrappr.instance.LoadConfigContent(GetRandomUrl(commonUrl), onCommonLoaded1);
+                HttpWrappr.instance.LoadConfigContent(GetRandomUrl(commonUrl), onVersionCommonLoaded);
                 _commonXmlDoc = null;
             }
             else
             {
                 GameLoader.DriverLogger.Info("没找到本地版本对应的common.xml下载地址");
-                parserCommonFile(_commonXmlDoc);
+                parseCommonFile(_commonXmlDoc);
                 parseLocalVersionInfo();
                 _commonXmlDoc = null;
             }
         }
 
-        private void onCommonLoaded1(string url, string content)
+        private void onVersionCommonLoaded(string url, string content)
         {
             GameLoader.DriverLogger.Info(string.Format("下载文件:{0}[OK] cost:{1}ms", url, Environment.TickCount - beginTime));
             commonXml = content;
@@ -409,7 +409,7 @@ namespace Init.Update{
             {
                 progressBar.UpdateProgress(0.07f);
                 var xmlDoc = XMLLoader.Parse(commonXml);
-                parserCommonFile(xmlDoc);
+                parseCommonFile(xmlDoc);
                 parseLocalVersionInfo();
                 xmlDoc = null;
 
@@ -417,22 +417,22 @@ namespace Init.Update{
             else
             {
                 GameLoader.DriverLogger.Error(string.Format("下载文件:{0} 内容为空[Fail]", url));
-                confirmBox.Show(Driver.langList[19] + "(E00041)", onCommonExit1, Driver.langList[6], Driver.langList[7], true);
+                confirmBox.Show(Driver.langList[19] + "(E00041)", onVersionCommonExit, Driver.langList[6], Driver.langList[7], true);
             }
         }
-        void onCommonExit1(bool result)
+        void onVersionCommonExit(bool result)
         {
             if (result)
             {
                 beginTime = Environment.TickCount;
-                HttpWrappr.instance.LoadConfigContent(GetRandomUrl(commonUrl), onCommonLoaded1);
+                HttpWrappr.instance.LoadConfigContent(GetRandomUrl(commonUrl), onVersionCommonLoaded);
             }
             else
             {
                 onExit(result);
             }
         }
-        void parserCommonFile(XMLNode xmlDoc)
+        void parseCommonFile(XMLNode xmlDoc)
         {
             XMLNode programVersionNode = xmlDoc.GetNode("root>0>ProgramVersion>0");
             XMLNode resVersionNode = xmlDoc.GetNode("root>0>ResourceVersion>0");
@@ -509,7 +509,7 @@ namespace Init.Update{
             XMLNode resVersionNode = versionDoc.GetNode("config>0>ResourceVersion>0");
             localGameLoaderVersionNode = versionDoc.GetNode("config>0>GameLoaderVersion>0");
             XMLNode progressBarBgVersionNode = versionDoc.GetNode("config>0>ProgressBarBgVersion>0");
-            string localGameLoaderVersion = localGameLoaderVersionNode == null ? "0.0" : localGameLoaderVersionNode["_text"] as string; ;
+            string localGameLoaderVersion = localGameLoaderVersionNode == null ? "0.0" : localGameLoaderVersionNode["_text"] as string;
             GameLoader.DriverLogger.Info(string.Format("[UpdateMgr] Local ProgramVersion:{0}", programVersionNode["_text"]));
             GameLoader.DriverLogger.Info(string.Format("[UpdateMgr] Local ResourceVersion:{0}", resVersionNode["_text"]));
             GameLoader.DriverLogger.Info(string.Format("[UpdateMgr] Local GameLoaderVersion:{0}", localGameLoaderVersion));
@@ -558,12 +558,12 @@ namespace Init.Update{
                         return;
                     }
                 }
-                string outputPath = Application.persistentDataPath + "/RuntimeResource/Resources/" + "Bytes$GameLoader.bytes.u";
+                string outputPath = Application.persistentDataPath + "/RuntimeResource/Resources/" + Driver.GameLoaderName;
 
                 if (Application.platform == RuntimePlatform.WindowsWebPlayer ||
                     Application.platform == RuntimePlatform.WindowsPlayer)
                 {
-                    outputPath = Application.streamingAssetsPath + "/Resources/" + "Bytes$GameLoader.bytes.u";
+                    outputPath = Application.streamingAssetsPath + "/Resources/" + Driver.GameLoaderName;
                 }
                   
                 GameLoader.DriverLogger.Info(string.Format("下载文件:{0}[OK] cost:{1}ms", url, Environment.TickCount - beginTime));
