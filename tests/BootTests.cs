@@ -184,11 +184,11 @@ public class BootTests
     {
         BootScene.New();
         string path = BootScene.Config("file.txt");
-        FileUtils.WriterFile(path, "longer text");
-        FileUtils.WriterFile(path, "text");
+        FileUtils.WriteFile(path, "longer text");
+        FileUtils.WriteFile(path, "text");
         Assert.Equal("text" + System.Environment.NewLine, File.ReadAllText(path));
-        FileUtils.WriterFile(path, new byte[] { 1, 2, 3 });
-        FileUtils.WriterFile(path, new byte[] { 4 });
+        FileUtils.WriteFile(path, new byte[] { 1, 2, 3 });
+        FileUtils.WriteFile(path, new byte[] { 4 });
         Assert.Equal(new byte[] { 4 }, File.ReadAllBytes(path));
 
         string url = "http://localhost:" + BootScene.FreePort() + "/";

@@ -70,7 +70,7 @@ public class Driver : MonoBehaviour {
                 GameLoader.DriverLogger.Info("SD卡目录加载" + fileName + ".txt");
                 //先把已有的文件删除
                 if (File.Exists(langUrl))File.Delete(langUrl);
-                FileUtils.WriterFile(langUrl, content);
+                FileUtils.WriteFile(langUrl, content);
             } else {
                 GameLoader.DriverLogger.Info("外部目录加载：" + langUrl);
             }
@@ -82,7 +82,7 @@ public class Driver : MonoBehaviour {
             GameLoader.DriverLogger.Info("SD卡目录加载" + fileName + ".txt");
             //先把已有的文件删除
             if (File.Exists(langUrl))File.Delete(langUrl);
-            FileUtils.WriterFile(langUrl, content);
+            FileUtils.WriteFile(langUrl, content);
 
         }
         MD5 md5 = MD5.Create();
@@ -123,13 +123,13 @@ public class Driver : MonoBehaviour {
 
 
     private void LoadLoader() {
-        updateMgr.Update(LoadGameLoaderAtAndorid);
+        updateMgr.Update(LoadGameLoaderAtAndroid);
     }
 
     /// <summary>
     /// 加载GameLoader Android平台
     /// </summary>
-    private void LoadGameLoaderAtAndorid() {
+    private void LoadGameLoaderAtAndroid() {
         try {
             bool isOutLoad = false;
             GameLoader.DriverLogger.Info("载入GameLoader [Start]");

@@ -15,18 +15,18 @@ namespace Init.Update
         /// </summary>
         /// <param name="filePath"></param>
         /// <param name="content"></param>
-        public static void WriterFile(string filePath, string content)
+        public static void WriteFile(string filePath, string content)
         {
             // Backslashes become '/' so the split below finds the last separator in both Windows
             // and Unix style paths.
             filePath = filePath.Replace("\\", "/");
             // The parent directory is everything before the last '/'. A path with no '/' makes
             // LastIndexOf return -1, and Substring then throws.
-            var directPath = filePath.Substring(0, filePath.LastIndexOf('/'));
-            if (!Directory.Exists(directPath))
+            var directoryPath = filePath.Substring(0, filePath.LastIndexOf('/'));
+            if (!Directory.Exists(directoryPath))
             {
                 // CreateDirectory also creates any missing intermediate directories.
-                Directory.CreateDirectory(directPath);
+                Directory.CreateDirectory(directoryPath);
             }
 
             using (var file = File.Create(filePath))
@@ -43,14 +43,14 @@ namespace Init.Update
         /// </summary>
         /// <param name="filePath"></param>
         /// <param name="data"></param>
-        public static void WriterFile(string filePath, byte[] data)
+        public static void WriteFile(string filePath, byte[] data)
         {
             // The same path handling as the string overload.
             filePath = filePath.Replace("\\", "/");
-            var directPath = filePath.Substring(0, filePath.LastIndexOf('/'));
-            if (!Directory.Exists(directPath))
+            var directoryPath = filePath.Substring(0, filePath.LastIndexOf('/'));
+            if (!Directory.Exists(directoryPath))
             {
-                Directory.CreateDirectory(directPath);
+                Directory.CreateDirectory(directoryPath);
             }
 
             using (var file = File.Create(filePath))

@@ -307,7 +307,7 @@ namespace Init.Update{
                 {
                     System.IO.File.Delete(Driver.langUrl);
                 }
-                FileUtils.WriterFile(Driver.langUrl, content);
+                FileUtils.WriteFile(Driver.langUrl, content);
             }
 
             LoadProgram();
@@ -572,7 +572,7 @@ namespace Init.Update{
                 {
                     System.IO.File.Delete(outputPath);
                 }
-				FileUtils.WriterFile(outputPath, data);
+				FileUtils.WriteFile(outputPath, data);
                 GameLoader.DriverLogger.Info(string.Format("写入文件:{0}，总字节:{1}[OK],cost:{2}ms", outputPath, data.Length, Environment.TickCount - beginTime));
 
                 if (localGameLoaderVersionNode == null)
@@ -589,7 +589,7 @@ namespace Init.Update{
                 {
                     System.IO.File.Delete(versionInfoOutputPath);
                 }
-				FileUtils.WriterFile(versionInfoOutputPath, versionDoc.GetXml());
+				FileUtils.WriteFile(versionInfoOutputPath, versionDoc.GetXml());
                 GameLoader.DriverLogger.Info(string.Format("GameLoader 版本:{0}已写入本地文件:{1}", serverGameLoaderVersion, versionDoc.GetXml()));
                 progressBar.UpdateProgress(0.09f);
                 progressBar.UpdateTip("Download And Update GameLoader OK");
