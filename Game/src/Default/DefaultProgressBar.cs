@@ -40,7 +40,7 @@ namespace Default {
         private Texture2D newestBg; //最新背景图
 
         private RectTransform maskRect;//进度游标
-        private RectTransform fxRext;//游标特效
+        private RectTransform fxRect;//游标特效
         private RectTransform anchor;
         private Vector2 _canvasSize;//画布大小       
 
@@ -81,9 +81,9 @@ namespace Default {
 
             //进度条
             maskRect = anchor.FindChild("LoadBar_mask").GetComponent<RectTransform>();
-            fxRext = anchor.FindChild("LoadBar_mask/LoadBar_fx").GetComponent<RectTransform>();
+            fxRect = anchor.FindChild("LoadBar_mask/LoadBar_fx").GetComponent<RectTransform>();
             maskMaxWidth = maskRect.sizeDelta.x;
-            fxInitX = fxRext.localPosition.x;
+            fxInitX = fxRect.localPosition.x;
 
             AdjustPosition(anchor);
 
@@ -165,9 +165,9 @@ namespace Default {
             maskRect.sizeDelta = maskSizeDelta;
 
             //逻辑游标
-            Vector2 anchoredPosition = fxRext.localPosition;
-            anchoredPosition.x = fxInitX + maskSizeDelta.x;
-            fxRext.localPosition = anchoredPosition;
+            Vector2 fxPosition = fxRect.localPosition;
+            fxPosition.x = fxInitX + maskSizeDelta.x;
+            fxRect.localPosition = fxPosition;
         }
 
         /// <summary>
@@ -203,7 +203,7 @@ namespace Default {
         public void Dispose() {
             isUpdate = false;
             labTip = null;
-            fxRext = null;
+            fxRect = null;
             maskRect = null;
             anchor = null;
             labProgress = null;
