@@ -65,7 +65,7 @@ namespace GameLoader
             string time = GetTimestamp().ToString();
             // The key is the download key's bytes written as decimals joined by commas. Only its
             // hash is sent, never the key itself.
-            string key = PackArray(GetUploadNumber(), LIST_SPRITER);
+            string key = PackArray(GetUploadNumber(), LIST_SPLITTER);
             // The string hashed is the fields concatenated with no separators. For example, "0",
             // "1", "123" and "1,2" give "01123" + "1,2".
             string md5 = FileUtils.CreateMD5(StringConcat(serverId, force, time, key));
@@ -106,23 +106,23 @@ namespace GameLoader
             return (ulong)timestamp;
         }
 
-        private const char LIST_SPRITER = ',';
+        private const char LIST_SPLITTER = ',';
 
         /// <summary>
         /// For example, {1, 20, 255} becomes "1,20,255". An empty array gives an empty string, and
         /// a null array throws in AddRange.
         /// </summary>
-        public static string PackArray(byte[] array, char listSpriter = ',')
+        public static string PackArray(byte[] array, char listSplitter = ',')
         {
-            List<byte> intArray = new List<byte>();
-            intArray.AddRange(array);
-            if (intArray.Count == 0)
+            List<byte> byteList = new List<byte>();
+            byteList.AddRange(array);
+            if (byteList.Count == 0)
                 return string.Empty;
 
             StringBuilder temp = new StringBuilder();
-            for (int i = 0; i < intArray.Count; i++)
+            for (int i = 0; i < byteList.Count; i++)
             {
-                temp.AppendFormat("{0}{1}", intArray[i], listSpriter);
+                temp.AppendFormat("{0}{1}", byteList[i], listSplitter);
             }
             // This removes the separator the loop leaves after the last element.
             temp.Remove(temp.Length - 1, 1);
