@@ -239,8 +239,7 @@ namespace Game.Shading.Runtime
             }
             // In the editor outside play mode probes are gathered again every call so moving the
             // light is reflected; in play mode only while the list is empty.
-            bool flag = (Application.isEditor && !Application.isPlaying) || lightProbes == null || lightProbes.Count == 0;
-			if (flag)
+			if ((Application.isEditor && !Application.isPlaying) || lightProbes == null || lightProbes.Count == 0)
 			{
 				if (lightProbes == null)
 				{
@@ -384,12 +383,12 @@ namespace Game.Shading.Runtime
 				return;
 			}
             {
-                int num;
+                int probeIndex;
             	for (int i = 0; i < lightProbes.Count; i ++)
             	{
-            	    num = lightProbes[i];
+            	    probeIndex = lightProbes[i];
                     // Each probe's block starts at probe index times 27.
-                    AddSHPointLight(color, _position, _range, _intensity * FakePointLightSettings.lightProbeIntensityScale , num * 9 * 3, LightProbesManager.probePositions[num]);
+                    AddSHPointLight(color, _position, _range, _intensity * FakePointLightSettings.lightProbeIntensityScale , probeIndex * 9 * 3, LightProbesManager.probePositions[probeIndex]);
             	}
             }
         }
@@ -414,12 +413,12 @@ namespace Game.Shading.Runtime
             LightProbesManager.dirFactors[7] = -direction.x * direction.z * k2;
             LightProbesManager.dirFactors[8] = (direction.x * direction.x - direction.y * direction.y) * k4;
 
-			float var0 = 2.956793f;
+			float colorScale = 2.956793f;
 
             intensity *= 2; 
-            float colorR = color.r * intensity * var0;
-            float colorG = color.g * intensity * var0;
-            float colorB = color.b * intensity * var0;
+            float colorR = color.r * intensity * colorScale;
+            float colorG = color.g * intensity * colorScale;
+            float colorB = color.b * intensity * colorScale;
 
 
             for (int i = 0; i < 9; i++)
