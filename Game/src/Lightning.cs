@@ -14,7 +14,7 @@ public class Lightning : MonoBehaviour
     [Range( -1f, 1f)]
     public float lightningDirZ = 0f;
 
-    private Texture2D lightmapOrginal = null;
+    private Texture2D lightmapOriginal = null;
 
     private float intervalNext = 0f;
     private float currentT = 0f;
@@ -25,12 +25,10 @@ public class Lightning : MonoBehaviour
     // Use this for initialization
 	void Start () 
     {
-        ;
     }
 
     void OnEnable()
     {
-        ;
     }
 
     /// <summary>

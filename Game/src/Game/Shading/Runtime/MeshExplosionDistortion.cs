@@ -8,7 +8,7 @@ namespace Game.Shading.Runtime
         public AnimationCurve DistortionStrength;
         public AnimationCurve DistortionAlpha;
         float distortTime;
-        float LiftTime = 1;
+        float LifeTime = 1;
         bool IsLoop = true;
         Renderer renderer;
 		private void Start()
@@ -45,10 +45,10 @@ namespace Game.Shading.Runtime
         {
             if (!Distortion)
                 return;
-            // Progress is normalized to 0..1 over LiftTime; looping wraps to 0, otherwise it holds
+            // Progress is normalized to 0..1 over LifeTime; looping wraps to 0, otherwise it holds
             // at the last curve value.
             distortTime += Time.deltaTime;
-            if (distortTime >= LiftTime)
+            if (distortTime >= LifeTime)
             {
                 if (IsLoop)
                 {
@@ -56,16 +56,16 @@ namespace Game.Shading.Runtime
                 }
                 else
                 {
-                    distortTime = LiftTime;
+                    distortTime = LifeTime;
                 }
             }
             else if (distortTime < 0)
             {
                 distortTime = 0;
             }
-            // With LiftTime 1 the curves are sampled directly by elapsed seconds, e.g. 0.25 s
+            // With LifeTime 1 the curves are sampled directly by elapsed seconds, e.g. 0.25 s
             // gives time 0.25.
-            float time = distortTime / LiftTime;
+            float time = distortTime / LifeTime;
             // The curve is clamped to -5..5 and scaled by 1000, so a value of 2 sends 2000 to the
             // shader.
             float strength = Mathf.Clamp(this.DistortionStrength.Evaluate(time), -5, 5) * 1000;//(-5,5)之间比较合适,象征扭曲程度
